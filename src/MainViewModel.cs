@@ -112,7 +112,7 @@ namespace X3000ControlCenterServer
         #endregion
 
         #region Methods
-        private async void loadConfiguration()
+        private async Task loadConfiguration()
         {
             var config = new ControlCenterConfiguration($@"{Directory.GetCurrentDirectory()}\ControlCenterConfiguration{ConfigurationContainer.Instance.WSNR}.xml");
 
@@ -768,7 +768,12 @@ namespace X3000ControlCenterServer
         internal async void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
             HamburgerMenuSelectedIndex = -1;
-            loadConfiguration();
+            await loadConfiguration();
+
+            if (ConfigurationContainer.Instance.Configuration == null)
+            {
+                return;
+            }
 
             _tabViewModel = new TabViewModel(_dialogCoordinator);
 

@@ -1,0 +1,9 @@
+namespace X3000ControlCenterServer.Model.Enum
+{
+    public enum eRebootFrequency
+    {
+        Daily,
+        Weekly,
+        Monthly
+    }
+}
