@@ -23,6 +23,8 @@ namespace X3000_ControlCenterCommon
             MachineItems = new List<MachineItem>();
             CustomAppItems = new List<CustomAppItem>();
             Lizenzname = "";
+            DelayMs = "0";
+            DelayStartMs = "0";
         }
 
         public ControlCenterSettings(string fileName) : this()

@@ -167,10 +167,11 @@ namespace X3000ControlCenterServer.ViewModel
 				ofdKassenordner.SelectedPath = @"C:\";
 			}
 
-			ofdKassenordner.ShowDialog();
-			// If the dialog is cancelled, SelectedPath keeps its preset value, C:\X3000 or C:\. It
-			// only becomes empty if the preset does not apply, so the C:\ check below also catches
-			// a cancel.
+			// A cancelled dialog ends here; its SelectedPath would still hold the preset.
+			if (ofdKassenordner.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+			{
+				return;
+			}
 			string kassenverzeichnis = ofdKassenordner.SelectedPath.ToString();
 
 			//Wenn kein Verzeichnis gewählt wurde
@@ -299,7 +300,7 @@ namespace X3000ControlCenterServer.ViewModel
 				logger.Error("Einstellungen wurden nicht gespeichert | Message: " + neueEinstellungen.ErrorMessage);
 			}
 
-			DashboardTabItems.Add(new TabItem() { Header = tabname, Content = new DashboardView(), DataContext = new DashboardViewModel(neueEinstellungen) });
+			DashboardTabItems.Add(new TabItem() { Header = tabname, Content = new DashboardView(), DataContext = new DashboardViewModel(neueEinstellungen) { IsLocked = ConfigurationContainer.Instance.IsLocked } });
 			ExtrasTabItems.Add(new TabItem() { Header = tabname, Content = new ExtrasView(), DataContext = new ExtrasViewModel(neueEinstellungen) });
 			// Only newly added directories get true and an enabled directory button. The main and
 			// reloaded tabs from the constructor pass false.
@@ -331,7 +332,11 @@ namespace X3000ControlCenterServer.ViewModel
 			};
 
 			// The header is used as the key for the file name, the tabs and the settings entry.
-			// With a single unnamed tab, Header is null and ToString throws here.
+			// A single unnamed tab (Header null) is the only directory and stays in place.
+			if (_selectedSettingsTab?.Header == null)
+			{
+				return;
+			}
 			string selectedTabName = _selectedSettingsTab.Header.ToString();
 
 			//Betroffene Kassendatei löschen
