@@ -8,6 +8,13 @@ namespace X3000ControlCenterServer.View
         {
             InitializeComponent();
         }
+        /// <summary>
+        /// DataContext must be an ExtrasViewModel (the tab item's), or this line throws on a null reference.
+        /// </summary>
+        private void UserControl_Loaded(object sender, System.Windows.RoutedEventArgs e)
+        {
+            (DataContext as ViewModel.ExtrasViewModel).ExtrasWindowLoadedCmd.Execute(null);
+        }
         private void btnAutostart_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             FlyOutAutostartSettings.IsOpen = true;

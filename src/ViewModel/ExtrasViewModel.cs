@@ -19,6 +19,7 @@ using X3000ControlCenterServer.Model.Enum;
 using X3000ControlCenterServer.Model.Global;
 using Application = System.Windows.Application;
 using Task = System.Threading.Tasks.Task;
+using TriggerCollection = Microsoft.Win32.TaskScheduler.TriggerCollection;
 
 namespace X3000ControlCenterServer.ViewModel
 {
@@ -560,7 +561,7 @@ namespace X3000ControlCenterServer.ViewModel
             string sqlitePath = String.Empty;
             // Datei zum bearbeiten wählen
             OpenFileDialog dlg = new OpenFileDialog();
-            if (String.IsNullOrEmpty(sqlitePath))
+            if (String.IsNullOrEmpty(paramReader.FiskalPfadSqlite))
             {
                 dlg.InitialDirectory = _settings.Kassenverzeichnis;
             }
@@ -787,7 +788,7 @@ namespace X3000ControlCenterServer.ViewModel
                             logger.Error(ex, "Fiskaltrustdienst konnte nicht gestartet werden");
                             await Application.Current.Dispatcher.Invoke(async () =>
                             {
-                                await DialogManager.ShowMessageAsync(_mainWindow, "Fehler bei 'Fiskaltrust - Start'", "Fiskaltrustdienst konnte nicht gestoppt werden.\nSQLite-Repair wird abgebrochen");
+                                await DialogManager.ShowMessageAsync(_mainWindow, "Fehler bei 'Fiskaltrust - Start'", "Fiskaltrustdienst konnte nicht gestartet werden.\nSQLite-Repair wird abgebrochen");
                             });
                             return;
                         }
@@ -894,8 +895,8 @@ namespace X3000ControlCenterServer.ViewModel
                     lnk.Description = "PELRIVEX X3000 Stop";
                     lnk.WorkingDirectory = "C:\\MFSERVER\\X3000ControlCenterServer";
                     lnk.TargetPath = "C:\\MFSERVER\\X3000ControlCenterServer\\X3000ControlCenterServer.exe";
-                    // "-e" is the stop switch that pairs with "-startall" on the start shortcut.
-                    lnk.Arguments = "-e -minimize";
+                    // "-endall" is the stop switch that pairs with "-startall" on the start shortcut.
+                    lnk.Arguments = "-endall -minimize";
                     lnk.Save();
                     logger.Info("Verknüpfung PELRIVEX X3000 STOPP wurde erstellt");
                 }
