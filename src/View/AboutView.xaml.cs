@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace X3000ControlCenterServer.View
+{
+    public partial class AboutView : UserControl
+    {
+        public AboutView()
+        {
+            InitializeComponent();
+        }
+    }
+}
