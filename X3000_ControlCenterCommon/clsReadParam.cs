@@ -36,7 +36,6 @@ namespace X3000_ControlCenterCommon
                 return;
             }
 
-            Datenbank = paramIni.ReadValue("SQL", "DATENBANK");
             FiskalPfadSqlite = paramIni.ReadValue("FISKAL", "PFADSQLITE");
             FiskalCashboxID = paramIni.ReadValue("FISKAL", "CASHBOXID");
             Lizenzname = paramIni.ReadValue("LIZENZ", "NAME");
@@ -80,11 +79,6 @@ namespace X3000_ControlCenterCommon
         public int ErrorNumber { get; set; }
 
         public string ErrorMessage { get; set; }
-
-        /// <summary>
-        /// [SQL] DATENBANK
-        /// </summary>
-        public string Datenbank { get; set; }
 
         /// <summary>
         /// [FISKAL] PFADSQLITE

@@ -109,14 +109,14 @@ public class CommonTests : IDisposable
     public void ReadParam_ReadsValuesCaseInsensitiveWithModulesInOrder()
     {
         File.WriteAllText(Path.Combine(_dir, "param.ini"),
-            "[sql]\r\ndatenbank = POSTGRESQL\r\n[Fiskal]\r\nPfadSqlite=C:\\Fiskal\r\nCashboxId= abc \r\n[LIZENZ]\r\nNAME=Demoversion X\r\n" +
+            "[Fiskal]\r\nPfadSqlite=C:\\Fiskal\r\nCashboxId= abc \r\n[LIZENZ]\r\nNAME=Demoversion X\r\n" +
             "[TA]\r\nUHRZEIT=06:30\r\n[Module]\r\nMODUL10=BON;3\r\nModul2=KUECHE;2\r\nMODUL1=KASSE;1\r\n");
 
         var param = new clsReadParam(_dir + "\\param.ini");
 
         Assert.Equal(0, param.ErrorNumber);
-        Assert.Equal(new[] { "POSTGRESQL", @"C:\Fiskal", "abc", "Demoversion X", _dir + "\\PRSTART" },
-                     new[] { param.Datenbank, param.FiskalPfadSqlite, param.FiskalCashboxID, param.Lizenzname, param.PRSTARTPfad });
+        Assert.Equal(new[] { @"C:\Fiskal", "abc", "Demoversion X", _dir + "\\PRSTART" },
+                     new[] { param.FiskalPfadSqlite, param.FiskalCashboxID, param.Lizenzname, param.PRSTARTPfad });
         Assert.Equal(DateTime.Today.AddHours(6).AddMinutes(30), param.TAUhrzeit);
         Assert.Equal(new[] { "KASSE1", "KUECHE2", "BON3" }, param.ModulItems.ConvertAll(m => m.ModulName + m.WsNr));
     }
