@@ -6,7 +6,7 @@ namespace MahApps.Metro.Controls
 {
     public enum Position
     {
-        Left, Right, Top, Bottom
+        Left, Right
     }
 
     /// <summary>
@@ -62,9 +62,7 @@ namespace MahApps.Metro.Controls
 
         private void applyPosition()
         {
-            bool vertical = Position == Position.Left || Position == Position.Right;
-            HorizontalAlignment = vertical ? (Position == Position.Left ? HorizontalAlignment.Left : HorizontalAlignment.Right) : HorizontalAlignment.Stretch;
-            VerticalAlignment = vertical ? VerticalAlignment.Stretch : (Position == Position.Top ? VerticalAlignment.Top : VerticalAlignment.Bottom);
+            HorizontalAlignment = Position == Position.Left ? HorizontalAlignment.Left : HorizontalAlignment.Right;
         }
     }
 

@@ -10,8 +10,7 @@ namespace MahApps.Metro.IconPacks
     public enum PackIconMaterialKind
     {
         ViewDashboardOutline, PackageVariant, Tools, TruckDelivery, InformationVariant, ShieldAccount, ShieldAlert,
-        Play, Stop, Restart, ArrowUp, ArrowDown, Sort, SortVariant, Check, Close, Delete, Plus, Pencil, ContentSave,
-        FolderOpen, WindowMinimize, Cog, Update
+        Delete, Plus, Update
     }
 
     /// <summary>
