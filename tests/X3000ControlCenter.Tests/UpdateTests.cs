@@ -138,4 +138,21 @@ public class UpdateTests : IDisposable
         Assert.Contains("Download abgeschlossen", log);
         Assert.Contains($"Update von {till} abgeschlossen", log);
     }
+
+    [Fact]
+    public async Task X3000Async_WhenAModuleDoesNotEnd_UnpacksNothing()
+    {
+        string till = Path.Combine(_dir, "Kasse");
+        Directory.CreateDirectory(Path.Combine(till, "PRSTART"));
+        File.WriteAllText(Path.Combine(till, "X3000Kasse.exe"), "alt");
+        servePackage(1, "5.0.0.0", "X3000Kasse.exe=5.0");
+
+        // the module holds its PRSTART file open: EndAll gives up after its 60 s
+        using (new FileStream(Path.Combine(till, "PRSTART", "X3000Kasse1.prstart"), FileMode.Create, FileAccess.ReadWrite, FileShare.None))
+        {
+            Assert.False(await Update.X3000Async(till, Path.Combine(_portal.Folder, "1", "5.0.0.0.zip"), new ListProgress()));
+        }
+
+        Assert.Equal("alt", read("Kasse", "X3000Kasse.exe"));
+    }
 }
