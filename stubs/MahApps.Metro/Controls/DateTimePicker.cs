@@ -49,7 +49,8 @@ namespace MahApps.Metro.Controls
         }
 
         /// <summary>
-        /// Date from the picker plus the typed time; a time that does not parse keeps the previous time of day.
+        /// Date from the picker (today for a time without a date) plus the typed time; a time that does not parse
+        /// keeps the previous time of day.
         /// </summary>
         private void takeValue()
         {
@@ -58,11 +59,13 @@ namespace MahApps.Metro.Controls
                 return;
             }
             TimeSpan time;
-            if (!TimeSpan.TryParse(_time.Text, CultureInfo.InvariantCulture, out time) || time < TimeSpan.Zero || time.TotalDays >= 1)
+            bool hasTime = TimeSpan.TryParse(_time.Text, CultureInfo.InvariantCulture, out time) && time >= TimeSpan.Zero && time.TotalDays < 1;
+            if (!hasTime)
             {
                 time = SelectedDateTime?.TimeOfDay ?? TimeSpan.Zero;
             }
-            SetCurrentValue(SelectedDateTimeProperty, _date.SelectedDate?.Date + time);
+            var date = _date.SelectedDate ?? (hasTime ? DateTime.Today : (DateTime?)null);
+            SetCurrentValue(SelectedDateTimeProperty, date?.Date + time);
         }
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for MahApps.Metro (not the real library): a pane of two lists (items, options) beside the content.
 using System;
 using System.Collections;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -28,13 +29,11 @@ namespace MahApps.Metro.Controls
         public static readonly DependencyProperty TagProperty = DependencyProperty.Register("Tag", typeof(object), typeof(HamburgerMenuItem));
         public static readonly DependencyProperty IsEnabledProperty = DependencyProperty.Register("IsEnabled", typeof(bool), typeof(HamburgerMenuItem), new PropertyMetadata(true));
         public static readonly DependencyProperty CommandProperty = DependencyProperty.Register("Command", typeof(ICommand), typeof(HamburgerMenuItem));
-        public static readonly DependencyProperty CommandParameterProperty = DependencyProperty.Register("CommandParameter", typeof(object), typeof(HamburgerMenuItem));
 
         public string Label { get { return (string)GetValue(LabelProperty); } set { SetValue(LabelProperty, value); } }
         public object Tag { get { return GetValue(TagProperty); } set { SetValue(TagProperty, value); } }
         public bool IsEnabled { get { return (bool)GetValue(IsEnabledProperty); } set { SetValue(IsEnabledProperty, value); } }
         public ICommand Command { get { return (ICommand)GetValue(CommandProperty); } set { SetValue(CommandProperty, value); } }
-        public object CommandParameter { get { return GetValue(CommandParameterProperty); } set { SetValue(CommandParameterProperty, value); } }
 
         protected override Freezable CreateInstanceCore()
         {
@@ -64,7 +63,8 @@ namespace MahApps.Metro.Controls
 
     /// <summary>
     /// Shows <see cref="ContentControl.Content"/> beside a pane listing <see cref="ItemsSource"/> on top and
-    /// <see cref="OptionsItemsSource"/> at the bottom. Selecting an item by <see cref="SelectedIndex"/> shows it as Content.
+    /// <see cref="OptionsItemsSource"/> at the bottom. A change of <see cref="SelectedIndex"/> to an item, in code or by a click,
+    /// and a click on the selected item raise <see cref="ItemClick"/> and run <see cref="ItemCommand"/> once; the program sets Content.
     /// </summary>
     public class HamburgerMenu : ContentControl
     {
@@ -77,8 +77,6 @@ namespace MahApps.Metro.Controls
             new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
         public static readonly DependencyProperty SelectedIndexProperty = DependencyProperty.Register("SelectedIndex", typeof(int), typeof(HamburgerMenu),
             new FrameworkPropertyMetadata(-1, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((HamburgerMenu)d).onSelectedIndexChanged()));
-        private static readonly DependencyPropertyKey SelectedItemPropertyKey = DependencyProperty.RegisterReadOnly("SelectedItem", typeof(object), typeof(HamburgerMenu), null);
-        public static readonly DependencyProperty SelectedItemProperty = SelectedItemPropertyKey.DependencyProperty;
 
         private ListBox _buttons;
         private ListBox _options;
@@ -98,7 +96,6 @@ namespace MahApps.Metro.Controls
         public ICommand ItemCommand { get { return (ICommand)GetValue(ItemCommandProperty); } set { SetValue(ItemCommandProperty, value); } }
         public bool IsPaneOpen { get { return (bool)GetValue(IsPaneOpenProperty); } set { SetValue(IsPaneOpenProperty, value); } }
         public int SelectedIndex { get { return (int)GetValue(SelectedIndexProperty); } set { SetValue(SelectedIndexProperty, value); } }
-        public object SelectedItem { get { return GetValue(SelectedItemProperty); } }
 
         public override void OnApplyTemplate()
         {
@@ -115,11 +112,19 @@ namespace MahApps.Metro.Controls
                         SetCurrentValue(SelectedIndexProperty, _buttons.SelectedIndex);
                     }
                 };
-                _buttons.AddHandler(MouseLeftButtonUpEvent, new MouseButtonEventHandler((s, e) => onClick(_buttons, e, false)), true);
+                // A click on the selected item changes no selection, so it raises the item events itself.
+                _buttons.PreviewMouseLeftButtonDown += (s, e) =>
+                {
+                    var item = enabledItemAt(_buttons, e);
+                    if (item != null && item == _buttons.SelectedItem)
+                    {
+                        raiseItemClick(item);
+                    }
+                };
             }
             if (_options != null)
             {
-                _options.AddHandler(MouseLeftButtonUpEvent, new MouseButtonEventHandler((s, e) => onClick(_options, e, true)), true);
+                _options.AddHandler(MouseLeftButtonUpEvent, new MouseButtonEventHandler((s, e) => onOptionClick(e)), true);
             }
         }
 
@@ -129,58 +134,53 @@ namespace MahApps.Metro.Controls
             {
                 _buttons.SelectedIndex = SelectedIndex;
             }
-            object item = null;
-            if (SelectedIndex >= 0 && ItemsSource != null)
-            {
-                int i = 0;
-                foreach (var entry in ItemsSource)
-                {
-                    if (i++ == SelectedIndex)
-                    {
-                        item = entry;
-                        break;
-                    }
-                }
-            }
-            SetValue(SelectedItemPropertyKey, item);
+            var item = SelectedIndex >= 0 && ItemsSource != null ? ItemsSource.Cast<object>().ElementAtOrDefault(SelectedIndex) : null;
             if (item != null)
             {
-                Content = item;
+                // Raised once the change has reached the bindings of SelectedIndex, as after a click.
+                Dispatcher.BeginInvoke(new Action(() => raiseItemClick(item)));
+            }
+        }
+
+        private void raiseItemClick(object item)
+        {
+            ItemClick?.Invoke(this, new ItemClickEventArgs(item));
+            execute(ItemCommand, item);
+        }
+
+        /// <summary>
+        /// An enabled options entry was clicked: it clears the selection; then the click event and its command run.
+        /// </summary>
+        private void onOptionClick(MouseButtonEventArgs e)
+        {
+            var item = enabledItemAt(_options, e);
+            if (item == null)
+            {
+                return;
+            }
+            _options.SelectedIndex = -1;
+            SetCurrentValue(SelectedIndexProperty, -1);
+            OptionsItemClick?.Invoke(this, new ItemClickEventArgs(item));
+            var menuItem = item as HamburgerMenuItem;
+            if (menuItem != null)
+            {
+                execute(menuItem.Command, null);
             }
         }
 
         /// <summary>
-        /// An enabled entry was clicked: options clear the selection; then the click event and the commands run.
+        /// The enabled entry of the list under the mouse, else null.
         /// </summary>
-        private void onClick(ListBox list, MouseButtonEventArgs e, bool isOption)
+        private static object enabledItemAt(ListBox list, MouseButtonEventArgs e)
         {
             var container = ItemsControl.ContainerFromElement(list, e.OriginalSource as DependencyObject) as ListBoxItem;
             if (container == null || !container.IsEnabled)
             {
-                return;
+                return null;
             }
             var item = list.ItemContainerGenerator.ItemFromContainer(container);
             var menuItem = item as HamburgerMenuItem;
-            if (item == DependencyProperty.UnsetValue || (menuItem != null && !menuItem.IsEnabled))
-            {
-                return;
-            }
-
-            if (isOption)
-            {
-                list.SelectedIndex = -1;
-                SetCurrentValue(SelectedIndexProperty, -1);
-                OptionsItemClick?.Invoke(this, new ItemClickEventArgs(item));
-            }
-            else
-            {
-                ItemClick?.Invoke(this, new ItemClickEventArgs(item));
-                execute(ItemCommand, item);
-            }
-            if (menuItem != null)
-            {
-                execute(menuItem.Command, menuItem.CommandParameter);
-            }
+            return item == DependencyProperty.UnsetValue || (menuItem != null && !menuItem.IsEnabled) ? null : item;
         }
 
         private static void execute(ICommand command, object parameter)
