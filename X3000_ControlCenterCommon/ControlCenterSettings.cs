@@ -21,7 +21,7 @@ namespace X3000_ControlCenterCommon
         #endregion
 
         #region Properties
-        public string Kassenverzeichnis { get; set; }
+        public string Kassenverzeichnis { get; set; } = "";
 
         public bool IsMainDirectory { get; set; }
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Threading.Tasks;
 using X3000_ControlCenterCommon;
 using X3000_ControlCenterFunction;
@@ -40,7 +41,7 @@ namespace X3000_ControlCenterUpdate
         }
 
         /// <summary>
-        /// Stoppt den Dienst, entpackt die neuesten Pakete seiner Programme in {Kassenverzeichnis}\X3000Service und startet ihn wieder
+        /// Stoppt den Dienst, entpackt die neuesten Pakete seiner Programme, die das Portal anbietet, in {Kassenverzeichnis}\X3000Service und startet ihn wieder
         /// </summary>
         public static async Task X3000ServiceAsync(string kassenverzeichnis, string serviceName)
         {
@@ -50,7 +51,7 @@ namespace X3000_ControlCenterUpdate
             await portal.GetAllVersions();
 
             // X3000ControlCenterUpdate, X3000Service, GMBFtoRCHb, X3000ControlCenterMonitor
-            foreach (int productId in new[] { 6, 7, 15, 18 })
+            foreach (int productId in new[] { 6, 7, 15, 18 }.Where(portal.Versions.ContainsKey))
             {
                 string zipFile = download(portal, productId, portal.Versions[productId]);
                 unpack(zipFile, $@"{kassenverzeichnis}\X3000Service", false, null);

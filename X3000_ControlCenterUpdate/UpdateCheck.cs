@@ -19,10 +19,15 @@ namespace X3000_ControlCenterUpdate
         }
 
         /// <summary>
-        /// True, wenn die Version des Portals neuer ist als der installierte Client des Kassenverzeichnisses
+        /// True, wenn die Version des Portals neuer ist als der installierte Client des Kassenverzeichnisses; ohne Kassenverzeichnis immer false
         /// </summary>
         public static bool ControlCenterClients(string kassenverzeichnis, string newVersion)
         {
+            if (string.IsNullOrEmpty(kassenverzeichnis))
+            {
+                return false;
+            }
+
             return isNewer(fileVersion($@"{kassenverzeichnis}\X3000ControlCenterClient\X3000ControlCenterClient.exe"), newVersion);
         }
 

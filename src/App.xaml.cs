@@ -146,11 +146,10 @@ namespace X3000ControlCenterServer
 
             MainWindow mainWindow = (MainWindow)MainWindow;
 
-            // Beim Minimieren wird das Fenster versteckt
-            mainWindow.Show();
-
+            // Beim Minimieren wird das Fenster versteckt; mit -minimize bleibt es verborgen
             if (!args.Select(s => s.ToLower()).Contains("-minimize"))
             {
+                mainWindow.Show();
                 mainWindow.WindowState = WindowState.Normal;
             }
 

@@ -38,11 +38,6 @@ namespace X3000ControlCenterServer.Timer
             _timer.Start();
         }
 
-        public void Stop()
-        {
-            _timer.Stop();
-        }
-
         private bool isUpdateAvailable(List<ControlCenterSettings> settingsList)
         {
             _pelrivexApiClient.GetAllVersions().Wait();

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using X3000_ControlCenterFunction;
 using X3000_ControlCenterUpdate;
 using X3000ControlCenterServer.Model.Global;
@@ -79,7 +80,7 @@ namespace X3000ControlCenterServer.ViewModel
             SettingsClosedCmd = new RelayCommand(settingsClosed);
             UpdateStartCmd = new RelayCommand(updateStart);
 
-            loadVersions();
+            _ = loadVersions();
         }
 
         #region Callbacks
@@ -124,6 +125,11 @@ namespace X3000ControlCenterServer.ViewModel
                 string zipFile;
                 if (UpdateDownload)
                 {
+                    // War das Portal beim Aufbau der Seite nicht erreichbar, die Versionen jetzt laden
+                    if (Versions.Count == 0)
+                    {
+                        await loadVersions();
+                    }
                     string version = SelectedVersion ?? Versions.OrderByDescending(v => { Version parsed; return Version.TryParse(v, out parsed) ? parsed : new Version(0, 0, 0, 0); }).FirstOrDefault();
                     if (string.IsNullOrEmpty(version))
                     {
@@ -187,7 +193,7 @@ namespace X3000ControlCenterServer.ViewModel
         /// <summary>
         /// Versionen der Kassensoftware (Produkt 1) vom Portal holen, wenn es antwortet
         /// </summary>
-        private async void loadVersions()
+        private async Task loadVersions()
         {
             var portal = new PelrivexPortalIF();
             if (!portal.IsAlive)

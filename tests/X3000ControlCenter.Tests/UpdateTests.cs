@@ -80,6 +80,7 @@ public class UpdateTests : IDisposable
 
         Assert.Equal(expected, UpdateCheck.ControlCenterServer(installed ? installedVersion : "unbekannt", newVersion));
         Assert.Equal(expected, UpdateCheck.ControlCenterClients(_dir, newVersion));
+        Assert.False(UpdateCheck.ControlCenterClients("", newVersion));   // no till directory, no client
         Assert.Equal(expected, UpdateCheck.X3000Service("X3000Service", _dir, "0.0.0.0", newVersion, "0.0.0.0", "0.0.0.0"));
         Assert.False(UpdateCheck.X3000Service("", _dir, newVersion, newVersion, newVersion, newVersion));
     }
