@@ -216,14 +216,18 @@ namespace X3000ControlCenterServer.ViewModel
 
         /// <summary>
         /// Module aus der param.ini übernehmen: bekannte Module behalten Rechner und Reihenfolge,
-        /// neue Module kommen ans Ende, Module die nicht mehr in der param.ini stehen fallen weg.
+        /// neue Module kommen ans Ende und laufen auf diesem Rechner, Module die nicht mehr in der param.ini stehen fallen weg.
         /// </summary>
         /// <param name="modulItems">Module der Einstellungen</param>
         /// <param name="paramModulItems">Module der param.ini</param>
         public static List<ModulItem> MergeModulItems(List<ModulItem> modulItems, List<ModulItem> paramModulItems)
         {
             List<ModulItem> result = modulItems.Where(m => paramModulItems.Any(p => p.ModulName == m.ModulName && p.WsNr == m.WsNr)).ToList();
-            result.AddRange(paramModulItems.Where(p => !result.Any(m => m.ModulName == p.ModulName && m.WsNr == p.WsNr)));
+            foreach (ModulItem newItem in paramModulItems.Where(p => !result.Any(m => m.ModulName == p.ModulName && m.WsNr == p.WsNr)).ToList())
+            {
+                newItem.MachineName = Environment.MachineName;
+                result.Add(newItem);
+            }
             return result;
         }
         #endregion

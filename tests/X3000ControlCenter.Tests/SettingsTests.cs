@@ -14,7 +14,7 @@ public class SettingsTests : IDisposable
     public void Dispose() { Directory.Delete(_dir, true); }
 
     [Fact]
-    public void MergeModulItems_FromParamIni_KeepsMachineAndOrder_AddsNewAtEnd_DropsGone()
+    public void MergeModulItems_FromParamIni_KeepsMachineAndOrder_AddsNewAtEndOnThisPC_DropsGone()
     {
         File.WriteAllText(Path.Combine(_dir, "param.ini"), "[MODULE]\r\nMODUL1=NEU;3\r\nMODUL2=BON;2\r\nMODUL3=KASSE;1\r\n");
         var param = new clsReadParam(_dir + @"\param.ini");
@@ -27,6 +27,6 @@ public class SettingsTests : IDisposable
 
         List<ModulItem> result = SettingsViewModel.MergeModulItems(modulItems, param.ModulItems);
 
-        Assert.Equal(new[] { "KASSE1PC1", "BON2PC2", "NEU3" }, result.ConvertAll(m => m.ModulName + m.WsNr + m.MachineName));
+        Assert.Equal(new[] { "KASSE1PC1", "BON2PC2", "NEU3" + Environment.MachineName }, result.ConvertAll(m => m.ModulName + m.WsNr + m.MachineName));
     }
 }
