@@ -142,7 +142,7 @@ namespace X3000ControlCenterServer.ViewModel
         }
 
         /// <summary>
-        /// Callback für "Standard" Button: Reihenfolge der param.ini, die Rechner der Module bleiben erhalten
+        /// Callback für "Standard" Button: Reihenfolge der param.ini, die Rechner der Module bleiben erhalten, neue laufen auf diesem Rechner
         /// </summary>
         private void sortDefault(object obj)
         {
@@ -156,7 +156,7 @@ namespace X3000ControlCenterServer.ViewModel
             foreach (ModulItem item in param.ModulItems)
             {
                 ModulItem oldItem = _settings.ModulItems.FirstOrDefault(m => m.ModulName == item.ModulName && m.WsNr == item.WsNr);
-                item.MachineName = oldItem?.MachineName;
+                item.MachineName = oldItem != null ? oldItem.MachineName : Environment.MachineName;
             }
 
             _settings.ModulItems = param.ModulItems;
