@@ -498,25 +498,23 @@ namespace X3000ControlCenterServer
             var dialogController = await _dialogCoordinator.ShowProgressAsync(this, "X3000ControlCenter - Update", "Bitte warten, X3000ControlCenter-Server wird vorbereitet", false, mySettings);
             dialogController.SetIndeterminate();
 
-            await Task.Run(() =>
+            await Task.Run(async () =>
             {
-#pragma warning disable
                 try
                 {
-                    clean();
+                    await clean();
                     Funktionen.PostUpdate(oldVersion);
                     return;
                 }
                 catch (Exception ex)
                 {
-                    _dialogCoordinator.ShowMessageAsync(this, "Fehler bei 'X3000ControlCenter - Update'", "Post-Update Aktivitäten konnten nicht abgeschlossen werden" + Environment.NewLine + $"Fehler: {ex.Message}");
+                    await Application.Current.Dispatcher.Invoke(() => _dialogCoordinator.ShowMessageAsync(this, "Fehler bei 'X3000ControlCenter - Update'", "Post-Update Aktivitäten konnten nicht abgeschlossen werden" + Environment.NewLine + $"Fehler: {ex.Message}"));
                 }
-#pragma warning restore
             });
             await dialogController.CloseAsync();
         }
 
-        private async void clean()
+        private async Task clean()
         {
             foreach (string filename in Directory.GetFiles(WORKING_DIR, "*.old"))
             {
@@ -598,11 +596,6 @@ namespace X3000ControlCenterServer
 
         private bool verifyPassword(string password)
         {
-            if (password == (DateTime.Now.Month + 1).ToString("00") + (DateTime.Now.Day + 1).ToString("00"))
-            {
-                return true;
-            }
-
             if (!string.IsNullOrEmpty(ConfigurationContainer.Instance.Configuration.LockingPassword) && password == ConfigurationContainer.Instance.Configuration.LockingPassword)
             {
                 return true;
@@ -693,7 +686,7 @@ namespace X3000ControlCenterServer
                                 catch (Exception ex)
                                 {
                                     logger.Error(ex, $@"Fehler bei 'X3000Service - Update'");
-                                    await _dialogCoordinator.ShowMessageAsync(this, "Fehler bei 'X3000Service - Update'", "X3000Service konnte nicht aktualisiert werden" + Environment.NewLine + $"Fehler: {ex.Message}" + "\nFür weitere Informationen bitte Logbuch prüfen.");
+                                    await Application.Current.Dispatcher.Invoke(() => _dialogCoordinator.ShowMessageAsync(this, "Fehler bei 'X3000Service - Update'", "X3000Service konnte nicht aktualisiert werden" + Environment.NewLine + $"Fehler: {ex.Message}" + "\nFür weitere Informationen bitte Logbuch prüfen."));
                                 }
                             });
                         }
