@@ -86,9 +86,16 @@ namespace X3000ControlCenterServer.View
                 return;
             }
             // ContainerFromIndex returns null if the container has not been generated, for example
-            // when virtualised out of view.
+            // when virtualised out of view; the list itself then drops the selection.
             var listBoxItem = this.lbModulItems.ItemContainerGenerator.ContainerFromIndex(lbModulItems.SelectedIndex) as ListBoxItem;
-            listBoxItem.IsSelected = false;
+            if (listBoxItem != null)
+            {
+                listBoxItem.IsSelected = false;
+            }
+            else
+            {
+                lbModulItems.SelectedIndex = -1;
+            }
         }
 
         private void btnSortEnable_Click(object sender, RoutedEventArgs e)
