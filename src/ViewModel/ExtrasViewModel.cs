@@ -620,11 +620,12 @@ namespace X3000ControlCenterServer.ViewModel
                 progressDialogMessage = progressDialogMessage + "\nFiskaltrustdienst \"" + fiskaltrustservice.ServiceName + "\" wird beendet...";
                 controller.SetMessage(progressDialogMessage);
 
-                await Task.Run(async () =>
+                bool stopped = await Task.Run(async () =>
                 {
                     try
                     {
                         await ServiceManager.StopServiceAsync(fiskaltrustservice.ServiceName, 60); // bis zu 1 Minuten auf das Stoppen warten
+                        return true;
                     }
                     catch (Exception ex)
                     {
@@ -633,9 +634,15 @@ namespace X3000ControlCenterServer.ViewModel
                         {
                             await DialogManager.ShowMessageAsync(_mainWindow, "Fehler bei 'SQLite Repair'", "Fiskaltrustdienst konnte nicht gestoppt werden.\nSQLite-Repair wird abgebrochen");
                         });
-                        return;
+                        return false;
                     }
                 });
+
+                if (!stopped)
+                {
+                    await controller.CloseAsync();
+                    return;
+                }
             }
 
             // create SQLite-Repair-Directory
@@ -645,12 +652,12 @@ namespace X3000ControlCenterServer.ViewModel
             // Any earlier repair folder is removed first. This lets File.Copy run without
             // overwriting, since it would throw if original.sqlite or sqlite3.exe were already
             // there.
-            if (Directory.Exists(repairDir))
-            {
-                Directory.Delete(repairDir, true);
-            }
             try
             {
+                if (Directory.Exists(repairDir))
+                {
+                    Directory.Delete(repairDir, true);
+                }
                 Directory.CreateDirectory(repairDir);
                 // copy broken sqlite file
                 File.Copy(sqlitePath, repairDir + "\\original.sqlite");
@@ -690,6 +697,7 @@ namespace X3000ControlCenterServer.ViewModel
                         System.Threading.Thread.Sleep(1000);
                     });
                 }
+                process.Dispose();
             }
             catch (Exception ex)
             {
@@ -720,6 +728,7 @@ namespace X3000ControlCenterServer.ViewModel
                         System.Threading.Thread.Sleep(1000);
                     });
                 }
+                process.Dispose();
             }
             catch (Exception ex)
             {
