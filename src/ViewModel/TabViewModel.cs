@@ -170,9 +170,11 @@ namespace X3000ControlCenterServer.ViewModel
 			// A cancelled dialog ends here; its SelectedPath would still hold the preset.
 			if (ofdKassenordner.ShowDialog() != System.Windows.Forms.DialogResult.OK)
 			{
+				ofdKassenordner.Dispose();
 				return;
 			}
 			string kassenverzeichnis = ofdKassenordner.SelectedPath.ToString();
+			ofdKassenordner.Dispose();
 
 			//Wenn kein Verzeichnis gewählt wurde
 			if (string.IsNullOrEmpty(kassenverzeichnis))
