@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using MahApps.Metro.IconPacks;
 using MahApps.Metro.Controls;
 using NLog;
+using X3000ControlCenterServer.Model.Enum;
 using X3000ControlCenterServer.Model.EventArgs;
 using System.Windows;
 using X3000_ControlCenterFunction;
@@ -573,7 +574,7 @@ namespace X3000ControlCenterServer
 
                     if (result == null)
                     {
-                        HamburgerMenuSelectedIndex = 0;
+                        HamburgerMenuSelectedIndex = (int)HamburgerMenuItems.Dashboard;
                         return;
                     }
                 }
@@ -591,7 +592,7 @@ namespace X3000ControlCenterServer
                 await Task.Delay(100);
             }
 
-            HamburgerMenuSelectedIndex = 0;
+            HamburgerMenuSelectedIndex = (int)HamburgerMenuItems.Dashboard;
         }
 
         private bool verifyPassword(string password)
@@ -608,7 +609,7 @@ namespace X3000ControlCenterServer
         {
             switch (_hamburgerMenuSelectedIndex)
             {
-                case 0:
+                case (int)HamburgerMenuItems.Dashboard:
                     foreach (TabItem tabItem in _tabViewModel.DashboardTabItems)
                     {
                         ((DashboardViewModel)tabItem.DataContext).StartTimer();
@@ -616,7 +617,7 @@ namespace X3000ControlCenterServer
 
                     _applicationTimer.Start();
                     break;
-                case 3:
+                case (int)HamburgerMenuItems.X3000Update:
                     foreach (TabItem tabItem in _tabViewModel.DashboardTabItems)
                     {
                         ((DashboardViewModel)tabItem.DataContext).StopTimer();
@@ -753,7 +754,7 @@ namespace X3000ControlCenterServer
                 await Task.Delay(100);
             }
 
-            HamburgerMenuSelectedIndex = 0;
+            HamburgerMenuSelectedIndex = (int)HamburgerMenuItems.Dashboard;
         }
         #endregion
 
@@ -770,14 +771,14 @@ namespace X3000ControlCenterServer
 
             _tabViewModel = new TabViewModel(_dialogCoordinator);
 
-            HamburgerMenuIconItemCollection.Insert(0, new X3000HamburgerMenuIconItem
+            HamburgerMenuIconItemCollection.Insert((int)HamburgerMenuItems.Dashboard, new X3000HamburgerMenuIconItem
             {
                 Label = "Dashboard",
                 Icon = new PackIconMaterial { Kind = PackIconMaterialKind.ViewDashboardOutline },
                 Tag = new DashboardTabView { DataContext = _tabViewModel }
             });
 
-            HamburgerMenuIconItemCollection.Insert(1, new X3000HamburgerMenuIconItem
+            HamburgerMenuIconItemCollection.Insert((int)HamburgerMenuItems.Extras, new X3000HamburgerMenuIconItem
             {
                 Label = "Extras",
                 Icon = new PackIconMaterial { Kind = PackIconMaterialKind.PackageVariant },
@@ -785,7 +786,7 @@ namespace X3000ControlCenterServer
                 Tag = new ExtrasTabView { DataContext = _tabViewModel }
             });
 
-            HamburgerMenuIconItemCollection.Insert(2, new X3000HamburgerMenuIconItem
+            HamburgerMenuIconItemCollection.Insert((int)HamburgerMenuItems.Settings, new X3000HamburgerMenuIconItem
             {
                 Label = "Einstellungen",
                 Icon = new PackIconMaterial { Kind = PackIconMaterialKind.Tools },
@@ -793,7 +794,7 @@ namespace X3000ControlCenterServer
                 Tag = new SettingsTabView { DataContext = _tabViewModel }
             });
 
-            HamburgerMenuIconItemCollection.Insert(3, new X3000HamburgerMenuIconItem
+            HamburgerMenuIconItemCollection.Insert((int)HamburgerMenuItems.X3000Update, new X3000HamburgerMenuIconItem
             {
                 Label = "PELRIVEX X3000 Update",
                 Icon = new PackIconMaterial { Kind = PackIconMaterialKind.TruckDelivery },
@@ -801,7 +802,7 @@ namespace X3000ControlCenterServer
                 Tag = new UpdateView { DataContext = new UpdateViewModel(_dialogCoordinator) }
             });
 
-            HamburgerMenuIconItemCollection.Insert(4, new X3000HamburgerMenuIconItem
+            HamburgerMenuIconItemCollection.Insert((int)HamburgerMenuItems.Information, new X3000HamburgerMenuIconItem
             {
                 Label = "Information",
                 Icon = new PackIconMaterial { Kind = PackIconMaterialKind.InformationVariant },
@@ -891,12 +892,12 @@ namespace X3000ControlCenterServer
             if (_commandLineArgs.Select(s => s.ToLower()).Contains("-settings"))
             {
                 unlockControlCenter();
-                HamburgerMenuSelectedIndex = 2;
+                HamburgerMenuSelectedIndex = (int)HamburgerMenuItems.Settings;
             }
             else if (_commandLineArgs.Select(s => s.ToLower()).Contains("-melzerx3000update"))
             {
                 unlockControlCenter();
-                HamburgerMenuSelectedIndex = 3;
+                HamburgerMenuSelectedIndex = (int)HamburgerMenuItems.X3000Update;
             }
             else
             {
@@ -905,7 +906,7 @@ namespace X3000ControlCenterServer
                     CurrentWindowState = WindowState.Minimized;
                 }
 
-                HamburgerMenuSelectedIndex = 0;
+                HamburgerMenuSelectedIndex = (int)HamburgerMenuItems.Dashboard;
             }
         }
 
@@ -927,9 +928,9 @@ namespace X3000ControlCenterServer
 
         private void lockControlCenter()
         {
-            HamburgerMenuIconItemCollection[1].IsEnabled = false;
-            HamburgerMenuIconItemCollection[2].IsEnabled = false;
-            HamburgerMenuIconItemCollection[3].IsEnabled = false;
+            HamburgerMenuIconItemCollection[(int)HamburgerMenuItems.Extras].IsEnabled = false;
+            HamburgerMenuIconItemCollection[(int)HamburgerMenuItems.Settings].IsEnabled = false;
+            HamburgerMenuIconItemCollection[(int)HamburgerMenuItems.X3000Update].IsEnabled = false;
             _view.OnControlCenterLock();
 
             foreach (TabItem tabItem in _tabViewModel.DashboardTabItems)
@@ -961,7 +962,7 @@ namespace X3000ControlCenterServer
 
         internal void HamburgerMenuChangeSelectedIndex(object sender, HamburgerMenuSelectedIndexChangedEventArgs e)
         {
-            HamburgerMenuSelectedIndex = Convert.ToInt32(e.Index);
+            HamburgerMenuSelectedIndex = (int)e.Index;
         }
         #endregion
     }
