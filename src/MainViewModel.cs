@@ -394,13 +394,13 @@ namespace X3000ControlCenterServer
                                 try
                                 {
                                     dialogController.SetIndeterminate();
-                                    dialogController.SetMessage($"Starte {customApp.Type.ToString()}\nName: {customApp.Name}");
+                                    dialogController.SetMessage($"Starte {customApp.Type}\nName: {customApp.Name}");
                                     await customApp.Start();
                                 }
                                 catch (Exception ex)
                                 {
                                     logger.Error(ex, "Fehler bei Start " + customApp.Name);
-                                    dialogController.SetMessage($"Starte {customApp.Type.ToString()}\nName: {customApp.Name}\nFehler beim Start: {ex.Message}");
+                                    dialogController.SetMessage($"Starte {customApp.Type}\nName: {customApp.Name}\nFehler beim Start: {ex.Message}");
                                 }
                             });
                     }
@@ -459,13 +459,13 @@ namespace X3000ControlCenterServer
                             try
                             {
                                 dialogController.SetIndeterminate();
-                                dialogController.SetMessage($"Starte {customApp.Type.ToString()}\nName: {customApp.Name}");
+                                dialogController.SetMessage($"Starte {customApp.Type}\nName: {customApp.Name}");
                                 await customApp.Start();
                             }
                             catch (Exception ex)
                             {
                                 logger.Error(ex, "Fehler bei Start " + customApp.Name);
-                                dialogController.SetMessage($"Starte {customApp.Type.ToString()}\nName: {customApp.Name}\nFehler beim Start: {ex.Message}");
+                                dialogController.SetMessage($"Starte {customApp.Type}\nName: {customApp.Name}\nFehler beim Start: {ex.Message}");
                             }
                         });
                     }

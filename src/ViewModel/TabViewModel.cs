@@ -173,7 +173,7 @@ namespace X3000ControlCenterServer.ViewModel
 				ofdKassenordner.Dispose();
 				return;
 			}
-			string kassenverzeichnis = ofdKassenordner.SelectedPath.ToString();
+			string kassenverzeichnis = ofdKassenordner.SelectedPath;
 			ofdKassenordner.Dispose();
 
 			//Wenn kein Verzeichnis gewählt wurde
