@@ -1,13 +1,11 @@
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
-using Microsoft.CSharp.RuntimeBinder;
 using Microsoft.Win32.TaskScheduler;
 using NLog;
 using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Security.Principal;
 using System.ServiceProcess;
 using System.Threading.Tasks;
@@ -19,7 +17,6 @@ using X3000ControlCenterServer.Model.Enum;
 using X3000ControlCenterServer.Model.Global;
 using Application = System.Windows.Application;
 using Task = System.Threading.Tasks.Task;
-using TriggerCollection = Microsoft.Win32.TaskScheduler.TriggerCollection;
 
 namespace X3000ControlCenterServer.ViewModel
 {
@@ -1001,13 +998,12 @@ namespace X3000ControlCenterServer.ViewModel
                         td.Principal.RunLevel = TaskRunLevel.LUA;
 
                         // logon trigger
-                        TriggerCollection trigCol = td.Triggers;
                         LogonTrigger trig = new LogonTrigger
                         {
                             Enabled = true,
                             UserId = WindowsIdentity.GetCurrent().Name
                         };
-                        trigCol.Add(trig);
+                        td.Triggers.Add(trig);
 
                         // Create an action that will launch X3000ControlCenter-Server whenever the trigger fires
                         string argument = ConfigurationContainer.Instance.WSNR + " -minimize";
@@ -1111,7 +1107,6 @@ namespace X3000ControlCenterServer.ViewModel
                         {
                             case eRebootFrequency.Daily:
                                 // Trigger: Täglich - alle 1 Tage um RebootTime
-                                TriggerCollection trigCol = td.Triggers;
                                 DailyTrigger trig = new DailyTrigger(1); // Täglich
                                 trig.Enabled = true;
                                 trig.DaysInterval = 1; // Jeden 1. Tag
@@ -1121,11 +1116,10 @@ namespace X3000ControlCenterServer.ViewModel
                                 // Unspecified so that the task runs in local time, without any
                                 // time zone shift.
                                 trig.StartBoundary = DateTime.SpecifyKind((DateTime.Now.Date + ((DateTime)RebootTime).TimeOfDay), DateTimeKind.Unspecified); // UhrZeit
-                                trigCol.Add(trig);
+                                td.Triggers.Add(trig);
                                 break;
                             case eRebootFrequency.Weekly:
                                 // Trigger: Wöchentlich - jeden <Wochentag> in Woche 1 um RebootTime
-                                TriggerCollection trigColW = td.Triggers;
                                 // The Sunday given to the constructor is replaced below by the
                                 // chosen weekday.
                                 WeeklyTrigger trigW = new WeeklyTrigger(DaysOfTheWeek.Sunday, 1); // Wöchentlich
@@ -1133,27 +1127,25 @@ namespace X3000ControlCenterServer.ViewModel
                                 trigW.WeeksInterval = 1; // Woche 1
                                 trigW.DaysOfWeek = convertToDaysOfWeek(RebootDayOfWeek); // Wochentag (z.B. Montag)
                                 trigW.StartBoundary = DateTime.SpecifyKind((DateTime.Now.Date + ((DateTime)RebootTime).TimeOfDay), DateTimeKind.Unspecified); // UhrZeit
-                                trigColW.Add(trigW);
+                                td.Triggers.Add(trigW);
                                 break;
                             case eRebootFrequency.Monthly:
                                 // Trigger: Monatlich - an allen Monaten am 1.Tag um RebootTime
-                                TriggerCollection trigColM = td.Triggers;
                                 // This trigger fires at RebootTime on the 1st day of every month.
                                 MonthlyTrigger trigM = new MonthlyTrigger(1, MonthsOfTheYear.AllMonths);
                                 trigM.Enabled = true;
                                 trigM.MonthsOfYear = MonthsOfTheYear.AllMonths; // alle Monate
                                 trigM.DaysOfMonth = new[] { 1 }; // am 1. des Monats
                                 trigM.StartBoundary = DateTime.SpecifyKind((DateTime.Now.Date + ((DateTime)RebootTime).TimeOfDay), DateTimeKind.Unspecified); // UhrZeit
-                                trigColM.Add(trigM);
+                                td.Triggers.Add(trigM);
                                 break;
                             default:
                                 // Trigger: Täglich - alle 1 Tage um RebootTime
-                                TriggerCollection trigCol2 = td.Triggers;
                                 DailyTrigger trig2 = new DailyTrigger(1); // Täglich
                                 trig2.Enabled = true;
                                 trig2.DaysInterval = 1; // Jeden 1. Tag
                                 trig2.StartBoundary = DateTime.SpecifyKind((DateTime.Now.Date + ((DateTime)RebootTime).TimeOfDay), DateTimeKind.Unspecified); // UhrZeit
-                                trigCol2.Add(trig2);
+                                td.Triggers.Add(trig2);
                                 break;
                         }
 
